@@ -52,10 +52,9 @@ namespace NSMsgCodec
             str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION
                     + "^" + "CLIENT_COMMAND"
                     + "^" + "SET"
-                    + "^" + "INTEGER"
+                    + "^" + "INTEGER_ARRAY"
                     + "^" + instance.ToString() 
-                    + "^" + value.Length.ToString() 
-                    + "^";
+                    + "^" + value.Length.ToString();
 
             foreach (int val in value)
                 str = str + "^" + val.ToString();
@@ -91,9 +90,9 @@ namespace NSMsgCodec
             str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION + "^"
                     + "CLIENT_COMMAND" + "^"
                     + "SET" + "^"
-                    + "STRING" + "^"
+                    + "STRING_ARRAY" + "^"
                     + instance.ToString() + "^"
-                    + value.Length.ToString() + "^";
+                    + value.Length.ToString();
 
             foreach (string val in value)
                 str = str + "^" + val.ToString();
@@ -380,7 +379,10 @@ namespace NSMsgCodec
                             else if (p[3].Equals("INTEGER_ARRAY"))
                             {
                                 status = i.GetIntegerArray((MsgIntegerArray)instance, ref valueArray);
-                                respMsg = respMsg + value.ToString() + "^" + status.ToString();
+                                respMsg = respMsg + valueArray.Length.ToString() + "^";
+                                foreach (int val in valueArray)
+                                    respMsg = respMsg + val.ToString() + "^";
+                                respMsg = respMsg + status.ToString();
                             }
                             else if (p[3].Equals("STRING"))
                             {
@@ -390,7 +392,10 @@ namespace NSMsgCodec
                             else if (p[3].Equals("STRING_ARRAY"))
                             {
                                 status = i.GetStringArray((MsgStringArray)instance, ref potentialStringArray);
-                                respMsg = respMsg + byteArrayResponse + "^" + status.ToString();
+                                respMsg = respMsg + potentialStringArray.Length.ToString() + "^";
+                                foreach (string val in potentialStringArray)
+                                    respMsg = respMsg + val + "^";
+                                respMsg = respMsg + status.ToString();
                             }
                             else if (p[3].Equals("BYTE_ARRAY"))
                             {
