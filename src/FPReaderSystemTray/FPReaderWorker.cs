@@ -393,10 +393,15 @@ namespace FPReaderSystemTray
 
         public static void WriteLog(int debugLevel, String str)
         {
+            if (debugLevel <= m_writeLogDebugLevel)
+            {
+                Console.WriteLine(str);
+            }
         }
 
         public static void WriteLog(int debugLevel, Exception e)
         {
+            WriteLog(debugLevel, e.ToString());
         }
 
         /// <summary>
