@@ -27,6 +27,7 @@ namespace FPReaderSystemTray.Tests
                 Assert.Equal("V4.0^CLIENT_RESPONSE^GET^INTEGER^0^1^0", MsgCodec.ConvertToUnicode(answer, stream.Read(answer, 0, answer.Length)));
             }
 
+            Assert.True(SpinWait.SpinUntil(() => form != null && form.IsHandleCreated, 10000));
             form.Invoke((MethodInvoker)(() => FPReaderWorker.trayIcon.ContextMenu.MenuItems[0].PerformClick()));
             Assert.True(ui.Join(10000));
         }
