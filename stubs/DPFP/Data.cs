@@ -26,11 +26,12 @@ namespace DPFP
         }
     }
 
-    public class FeatureSet
+    // What a feature set and a template share: their bytes.
+    public abstract class Data
     {
         internal readonly byte[] Bytes;
 
-        internal FeatureSet(byte[] bytes)
+        internal Data(byte[] bytes)
         {
             Bytes = bytes;
         }
@@ -41,18 +42,17 @@ namespace DPFP
         }
     }
 
-    public class Template
+    public class FeatureSet : Data
     {
-        private readonly byte[] Bytes;
-
-        internal Template(byte[] bytes)
+        internal FeatureSet(byte[] bytes) : base(bytes)
         {
-            Bytes = bytes;
         }
+    }
 
-        public void Serialize(ref byte[] bytes)
+    public class Template : Data
+    {
+        internal Template(byte[] bytes) : base(bytes)
         {
-            bytes = (byte[])Bytes.Clone();
         }
     }
 }
