@@ -36,6 +36,13 @@ namespace FPReaderSystemTray.Tests
 
             Assert.Equal(new[] { 7, 8 }, client.Integers);
             Assert.Equal(new[] { "a", "b" }, client.Strings);
+
+            Recorder empty = new Recorder();
+            MsgCodec.ServiceCommand.Parser(client, Serve(empty, MsgCodec.GetIntegerArray(2)), null);
+            MsgCodec.ServiceCommand.Parser(client, Serve(empty, MsgCodec.GetStringArray(2)), null);
+
+            Assert.Empty(client.Integers);
+            Assert.Empty(client.Strings);
         }
 
         [Fact]

@@ -552,7 +552,7 @@ namespace NSMsgCodec
                                             status = i.ReturnedGetIntegerArray((MsgIntegerArray)instance, valueArray);
                                         }
 
-                                        respMsg = respMsg + valueArray[0] + "..." + "^" + status.ToString();
+                                        respMsg = respMsg + (intArraySize > 0 ? valueArray[0].ToString() : "") + "..." + "^" + status.ToString();
                                     }
                                 }
                                 else if (p[3].Equals("STRING"))
@@ -576,7 +576,7 @@ namespace NSMsgCodec
                                         }
 
                                         status = i.ReturnedGetStringArray((MsgStringArray)instance, potentialStringArray);
-                                        respMsg = respMsg + potentialStringArray[0] + "..." + "^" + status.ToString();
+                                        respMsg = respMsg + (intArraySize > 0 ? potentialStringArray[0] : "") + "..." + "^" + status.ToString();
                                     }
                                 }
                                 else if (p[3].Equals("BYTE_ARRAY"))
