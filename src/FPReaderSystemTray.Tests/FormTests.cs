@@ -25,11 +25,12 @@ namespace FPReaderSystemTray.Tests
                 stream.Write(command, 0, command.Length);
                 stream.ReadTimeout = 5000;
                 Assert.Equal("V4.0^CLIENT_RESPONSE^GET^INTEGER^0^1^0", MsgCodec.ConvertToUnicode(answer, stream.Read(answer, 0, answer.Length)));
-            }
 
-            Assert.True(SpinWait.SpinUntil(() => form != null && form.IsHandleCreated, 10000));
-            form.Invoke((MethodInvoker)(() => FPReaderWorker.trayIcon.ContextMenu.MenuItems[0].PerformClick()));
-            Assert.True(ui.Join(10000));
+                // Closed while the client is still connected.
+                Assert.True(SpinWait.SpinUntil(() => form != null && form.IsHandleCreated, 10000));
+                form.BeginInvoke((MethodInvoker)(() => FPReaderWorker.trayIcon.ContextMenu.MenuItems[0].PerformClick()));
+                Assert.True(ui.Join(10000));
+            }
         }
 
         private static TcpClient Connect()

@@ -145,7 +145,7 @@ namespace FPReaderSystemTray
                         stream = client.GetStream();
 
                         // Process the connection commands.
-                        while (!closeConnection)
+                        while (!closeConnection && m_running)
                         {
                             // Create the buffer.
                             byte[] rxBuffer = new byte[MsgCodec.RX_BUFFER_SIZE];
@@ -262,7 +262,7 @@ namespace FPReaderSystemTray
                                     SysTray.iconState.Enqueue(SysTrayIcon.Scan);
                                 }
                             }
-                        } // while (closeConnection == false)
+                        } // while (closeConnection == false && m_running)
                     }
                     catch (ArgumentNullException e)
                     {
@@ -283,7 +283,7 @@ namespace FPReaderSystemTray
                         ioExceptions++;
                     }
 
-                    if (closeConnection)
+                    if (closeConnection || !m_running)
                     {
                         // Shutdown and end connection
                         stream.Close();
