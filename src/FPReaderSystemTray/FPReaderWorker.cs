@@ -316,6 +316,7 @@ namespace FPReaderSystemTray
                     {
                         SysTrayIcon s = (SysTrayIcon)SysTray.iconState.Dequeue();
                         SysTray.currentState = s;
+                        System.Drawing.Icon previousIcon = trayIcon.Icon;
 
                         switch (s)
                         {
@@ -350,6 +351,11 @@ namespace FPReaderSystemTray
                                 SysTray.iconState.Enqueue(SysTrayIcon.Connected);
                                 showResults = showScanResults;
                                 break;
+                        }
+
+                        if ((previousIcon != null) && (previousIcon != trayIcon.Icon))
+                        {
+                            previousIcon.Dispose();
                         }
                     }
                     else
