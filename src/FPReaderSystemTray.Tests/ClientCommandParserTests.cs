@@ -122,8 +122,8 @@ namespace FPReaderSystemTray.Tests
             Assert.NotEmpty(first);
             Assert.NotEqual(first, Get(FingerprintReaderByteArray.Features));
 
-            Set(FingerprintReaderInteger.VefificationResults, 0);
-            Set(FingerprintReaderInteger.VefificationResults, 1);
+            Set(FingerprintReaderInteger.VerificationResults, 0);
+            Set(FingerprintReaderInteger.VerificationResults, 1);
             Assert.Contains(SysTrayIcon.NotVerified, FPReaderWorker.SysTray.iconState.ToArray());
             Assert.Contains(SysTrayIcon.Verified, FPReaderWorker.SysTray.iconState.ToArray());
         }

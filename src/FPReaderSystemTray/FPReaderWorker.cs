@@ -508,7 +508,7 @@ namespace FPReaderSystemTray
                             FPVerifier.StartScanner();
                         }
                         break;
-                    case FingerprintReaderInteger.VefificationResults:
+                    case FingerprintReaderInteger.VerificationResults:
                         if (value == 0)
                         {
                             FPReaderWorker.SysTray.iconState.Enqueue(SysTrayIcon.NotVerified);

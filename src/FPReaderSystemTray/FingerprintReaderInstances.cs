@@ -21,7 +21,7 @@ namespace FPReaderSystemTray
         IoException,
         EnrollmentScan,
         VerificationScan,
-        VefificationResults,
+        VerificationResults,
         IsFingerprintReaderAvailable,
         FingerprintsNeeded
     }
