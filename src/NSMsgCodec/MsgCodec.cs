@@ -217,11 +217,11 @@ namespace NSMsgCodec
         //!=======================================================================
         public static Byte[] ConvertToASCII(String str)
         {
-            Encoding ascii = Encoding.UTF8;
+            Encoding utf8 = Encoding.UTF8;
             Encoding unicode = Encoding.Unicode;
 
             Byte[] utf16 = unicode.GetBytes(str);
-            return Encoding.Convert(unicode, ascii, utf16);
+            return Encoding.Convert(unicode, utf8, utf16);
         }
 
         //!=======================================================================
@@ -260,8 +260,8 @@ namespace NSMsgCodec
                 int instance = 0, value = 0;
                 int[] valueArray = new int[2];
                 int j = 0, intArraySize = 0;
-                string byteArrayResponse = "";
-                string[] potentialStringArray = new string[] { "", "" };
+                string str = "";
+                string[] stringArray = new string[] { "", "" };
                 string respMsg = "";
 
                 // Parse the message.
@@ -347,14 +347,14 @@ namespace NSMsgCodec
 
                                 if (result == true)
                                 {
-                                    potentialStringArray = new string[intArraySize];
+                                    stringArray = new string[intArraySize];
 
                                     for (j = 0; j < intArraySize; j++)
                                     {
-                                        potentialStringArray[j] = p[6 + j];
+                                        stringArray[j] = p[6 + j];
                                     }
                                     
-                                    status = i.SetStringArray((MsgStringArray)instance, potentialStringArray);
+                                    status = i.SetStringArray((MsgStringArray)instance, stringArray);
                                     respMsg = respMsg + status.ToString();
                                 }
                             }
@@ -386,14 +386,14 @@ namespace NSMsgCodec
                             }
                             else if (p[3].Equals("STRING"))
                             {
-                                status = i.GetString((MsgString)instance, ref byteArrayResponse);
-                                respMsg = respMsg + byteArrayResponse + "^" + status.ToString();
+                                status = i.GetString((MsgString)instance, ref str);
+                                respMsg = respMsg + str + "^" + status.ToString();
                             }
                             else if (p[3].Equals("STRING_ARRAY"))
                             {
-                                status = i.GetStringArray((MsgStringArray)instance, ref potentialStringArray);
-                                respMsg = respMsg + potentialStringArray.Length.ToString() + "^";
-                                foreach (string val in potentialStringArray)
+                                status = i.GetStringArray((MsgStringArray)instance, ref stringArray);
+                                respMsg = respMsg + stringArray.Length.ToString() + "^";
+                                foreach (string val in stringArray)
                                     respMsg = respMsg + val + "^";
                                 respMsg = respMsg + status.ToString();
                             }
@@ -452,7 +452,7 @@ namespace NSMsgCodec
                 int instance = 0, value = 0;
                 int[] valueArray = new int[2];
                 int j = 0, intArraySize = 0;
-                string[] potentialStringArray = new string[] { "", "" };
+                string[] stringArray = new string[] { "", "" };
                 string respMsg = "";
 
                 // Parse the message.
@@ -568,15 +568,15 @@ namespace NSMsgCodec
 
                                     if (result == true)
                                     {
-                                        potentialStringArray = new string[intArraySize];
+                                        stringArray = new string[intArraySize];
 
                                         for (j = 0; j < intArraySize; j++)
                                         {
-                                            potentialStringArray[j] = p[6 + j];
+                                            stringArray[j] = p[6 + j];
                                         }
 
-                                        status = i.ReturnedGetStringArray((MsgStringArray)instance, potentialStringArray);
-                                        respMsg = respMsg + (intArraySize > 0 ? potentialStringArray[0] : "") + "..." + "^" + status.ToString();
+                                        status = i.ReturnedGetStringArray((MsgStringArray)instance, stringArray);
+                                        respMsg = respMsg + (intArraySize > 0 ? stringArray[0] : "") + "..." + "^" + status.ToString();
                                     }
                                 }
                                 else if (p[3].Equals("BYTE_ARRAY"))
