@@ -48,8 +48,7 @@ namespace NSMsgCodec
         //!=======================================================================
         public static Byte[] SetIntegerArray(int instance, int[] value)
         {
-            String str = null;
-            str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION
+            String str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION
                     + "^" + "CLIENT_COMMAND"
                     + "^" + "SET"
                     + "^" + "INTEGER_ARRAY"
@@ -86,8 +85,7 @@ namespace NSMsgCodec
         //!=======================================================================
         public static Byte[] SetStringArray(int instance, string[] value)
         {
-            String str = null;
-            str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION + "^"
+            String str = "V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION + "^"
                     + "CLIENT_COMMAND" + "^"
                     + "SET" + "^"
                     + "STRING_ARRAY" + "^"
@@ -95,7 +93,7 @@ namespace NSMsgCodec
                     + value.Length.ToString();
 
             foreach (string val in value)
-                str = str + "^" + val.ToString();
+                str = str + "^" + val;
 
             return ConvertToASCII(str);
         }
@@ -235,9 +233,8 @@ namespace NSMsgCodec
             Encoding utf8 = Encoding.UTF8;
 
             char[] charArray = new char[utf8.GetCharCount(bytes, 0, length)];
-            Encoding.UTF8.GetChars(bytes, 0, length, charArray, 0);
-            string str = new string(charArray);
-            return str;
+            utf8.GetChars(bytes, 0, length, charArray, 0);
+            return new string(charArray);
         }
 
 
@@ -293,7 +290,7 @@ namespace NSMsgCodec
                             }
                             else if (p[3].Equals("INTEGER"))
                             {
-                                result = Int32.TryParse(p[5].ToString(), out value);
+                                result = Int32.TryParse(p[5], out value);
     
                                 if (result == true)
                                 {
@@ -303,7 +300,7 @@ namespace NSMsgCodec
                             }
                             else if (p[3].Equals("INTEGER_ARRAY"))
                             {
-                                result = Int32.TryParse(p[5].ToString(), out intArraySize)
+                                result = Int32.TryParse(p[5], out intArraySize)
                                          && (intArraySize >= 0)
                                          && (intArraySize <= p.Length - 6);
 
@@ -313,7 +310,7 @@ namespace NSMsgCodec
 
                                     for (j = 0; j < intArraySize; j++)
                                     {
-                                        result = Int32.TryParse(p[6 + j].ToString(), out value);
+                                        result = Int32.TryParse(p[6 + j], out value);
 
                                         if (result == true)
                                         {
@@ -341,7 +338,7 @@ namespace NSMsgCodec
                             }
                             else if (p[3].Equals("STRING_ARRAY"))
                             {
-                                result = Int32.TryParse(p[5].ToString(), out intArraySize)
+                                result = Int32.TryParse(p[5], out intArraySize)
                                          && (intArraySize >= 0)
                                          && (intArraySize <= p.Length - 6);
 
@@ -460,7 +457,7 @@ namespace NSMsgCodec
 
                 // Check the protocol version and instance number.
                 result = Int32.TryParse(p[4], out instance);
-                if (((result == true)) && (p[0].Equals("V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION)))
+                if ((result == true) && (p[0].Equals("V" + MC_MAJOR_VERSION + "." + MC_MINOR_VERSION)))
                 {
                     if (p[1].Equals("SERVICE_COMMAND"))
                     {
@@ -508,13 +505,13 @@ namespace NSMsgCodec
                         }
                         else if (p[2].Equals("GET"))
                         {
-                            result = Int32.TryParse(p[4].ToString(), out instance);
+                            result = Int32.TryParse(p[4], out instance);
 
                             if (result == true)
                             {
                                 if (p[3].Equals("INTEGER"))
                                 {
-                                    result = Int32.TryParse(p[5].ToString(), out value);
+                                    result = Int32.TryParse(p[5], out value);
 
                                     if (result == true)
                                     {
@@ -524,7 +521,7 @@ namespace NSMsgCodec
                                 }
                                 else if (p[3].Equals("INTEGER_ARRAY"))
                                 {
-                                    result = Int32.TryParse(p[5].ToString(), out intArraySize)
+                                    result = Int32.TryParse(p[5], out intArraySize)
                                              && (intArraySize >= 0)
                                              && (intArraySize <= p.Length - 6);
 
@@ -534,7 +531,7 @@ namespace NSMsgCodec
 
                                         for (j = 0; j < intArraySize; j++)
                                         {
-                                            result = Int32.TryParse(p[6 + j].ToString(), out value);
+                                            result = Int32.TryParse(p[6 + j], out value);
 
                                             if (result == true)
                                             {
@@ -557,12 +554,12 @@ namespace NSMsgCodec
                                 }
                                 else if (p[3].Equals("STRING"))
                                 {
-                                    status = i.ReturnedGetString((MsgString)instance, p[5].ToString());
-                                    respMsg = respMsg + p[5].ToString() + "^" + status.ToString();
+                                    status = i.ReturnedGetString((MsgString)instance, p[5]);
+                                    respMsg = respMsg + p[5] + "^" + status.ToString();
                                 }
                                 else if (p[3].Equals("STRING_ARRAY"))
                                 {
-                                    result = Int32.TryParse(p[5].ToString(), out intArraySize)
+                                    result = Int32.TryParse(p[5], out intArraySize)
                                              && (intArraySize >= 0)
                                              && (intArraySize <= p.Length - 6);
 
