@@ -64,7 +64,7 @@ namespace NSMsgCodec
         //!=======================================================================
         //! Creates a message to set a string.
         //! @param[in] instance - The event instance to set: MsgString
-        //! @param[in] str - The string to set
+        //! @param[in] value - The string to set
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] SetString(int instance, string value)
@@ -101,7 +101,7 @@ namespace NSMsgCodec
         //!=======================================================================
         //! Creates a message to set a byte array.
         //! @param[in] instance - The event instance to set: MsgByteArray
-        //! @param[in] value - The string to set
+        //! @param[in] value - The byte array to set
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] SetByteArray(int instance, Byte[] value)
@@ -126,7 +126,7 @@ namespace NSMsgCodec
 
         //!=======================================================================
         //! Creates a message to get an integer.
-        //! @param[in] instance - The event instance to set: MsgInteger
+        //! @param[in] instance - The instance to get: MsgInteger
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] GetInteger(int instance)
@@ -140,7 +140,7 @@ namespace NSMsgCodec
 
         //!=======================================================================
         //! Creates a message to get an integer array.
-        //! @param[in] instance - The event instance to set: MsgIntegerArray
+        //! @param[in] instance - The instance to get: MsgIntegerArray
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] GetIntegerArray(int instance)
@@ -154,7 +154,7 @@ namespace NSMsgCodec
 
         //!=======================================================================
         //! Creates a message to get a string.
-        //! @param[in] instance - The event instance to set: MsgString
+        //! @param[in] instance - The instance to get: MsgString
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] GetString(int instance)
@@ -168,7 +168,7 @@ namespace NSMsgCodec
 
         //!=======================================================================
         //! Creates a message to get a string array.
-        //! @param[in] instance - The event instance to set: MsgStringArray
+        //! @param[in] instance - The instance to get: MsgStringArray
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] GetStringArray(int instance)
@@ -182,7 +182,7 @@ namespace NSMsgCodec
 
         //!=======================================================================
         //! Creates a message to get a byte array.
-        //! @param[in] instance - The event instance to set: MsgByteArray
+        //! @param[in] instance - The instance to get: MsgByteArray
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] GetByteArray(int instance)
@@ -195,8 +195,8 @@ namespace NSMsgCodec
         }
 
         //!=======================================================================
-        //! Creates the response message to an unsolicited event.
-        //! @param[in] instance - The event instance to set: MsgUnsolicitedEvent
+        //! Creates the message that signals an unsolicited event.
+        //! @param[in] instance - The event instance to signal: MsgUnsolicitedEvent
         //! @return the byte array to transmit
         //!=======================================================================
         public static Byte[] SignalEvent(int instance)
@@ -211,7 +211,7 @@ namespace NSMsgCodec
         //!=======================================================================
         //! Converts a string to UTF-8 bytes.
         //! @param[in] str - The string to convert
-        //! @return the byte array of the converted sting
+        //! @return the byte array of the converted string
         //!=======================================================================
         public static Byte[] ConvertToASCII(String str)
         {
@@ -245,9 +245,9 @@ namespace NSMsgCodec
         {
             //!=======================================================================
             //! Parses a client command and returns a response message.
-            //! @param[in] i - The interface to use for the template handler
+            //! @param[in] i - The handler to pass the parsed command to
             //! @param[in] msg - The message to parse
-            //! @param[in] byteArray - The document of the byte array to return up on an interface instance
+            //! @param[in] byteArray - The byte array that came with the message; on return, the byte array to send after the response, or null
             //! @return the response message to transmit
             //!=======================================================================
             public static String Parser(IClientCommandParser i, string msg, ref byte[] byteArray)
@@ -436,10 +436,10 @@ namespace NSMsgCodec
         {
             //!=======================================================================
             //! Parses a service command.
-            //! @param[in] i - The interface to use for the template handler
+            //! @param[in] i - The handler to pass the parsed command to
             //! @param[in] msg - The message to parse
-            //! @param[in] byteArray - The document of the byte array to return up on
-            //! an interface instance
+            //! @param[in] byteArray - The byte array that came with the message,
+            //! for a GET BYTE_ARRAY response
             //! @return the response message to transmit
             //!=======================================================================
             public static String Parser(IServiceCommandParser i, string msg, byte[] byteArray)
