@@ -26,6 +26,11 @@ namespace FPReaderSystemTray.Tests
                 stream.ReadTimeout = 5000;
                 Assert.Equal("V4.0^CLIENT_RESPONSE^GET^INTEGER^0^1^0", MsgCodec.ConvertToUnicode(answer, stream.Read(answer, 0, answer.Length)));
 
+                // A brace in a command is logged as text, not read as a format item.
+                command = MsgCodec.ConvertToASCII("V4.0^CLIENT_COMMAND^GET^{0}^0");
+                stream.Write(command, 0, command.Length);
+                Assert.Equal("Invalid protocol sub command {0}", MsgCodec.ConvertToUnicode(answer, stream.Read(answer, 0, answer.Length)));
+
                 // Closed while the client is still connected.
                 Assert.True(SpinWait.SpinUntil(() => form != null && form.IsHandleCreated, 10000));
                 form.BeginInvoke((MethodInvoker)(() => FPReaderWorker.trayIcon.ContextMenu.MenuItems[0].PerformClick()));

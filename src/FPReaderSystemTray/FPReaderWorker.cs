@@ -122,7 +122,7 @@ namespace FPReaderSystemTray
             server.Start();
 
             // Report.
-            WriteLog(2, String.Format("TcpListener is running..."));
+            WriteLog(2, "TcpListener is running...");
 
             while (m_running)
             {
@@ -134,7 +134,7 @@ namespace FPReaderSystemTray
 
                     // Increment the count
                     connectionCount++;
-                    WriteLog(2, String.Format("Connection # " + connectionCount.ToString()));
+                    WriteLog(2, "Connection # " + connectionCount.ToString());
 
                     try
                     {
@@ -217,7 +217,7 @@ namespace FPReaderSystemTray
 
                                 if (m_writeLogDebugLevel > 2)
                                 {
-                                    WriteLog(3, String.Format("got a command " + response));
+                                    WriteLog(3, "got a command " + response);
                                 }
 
                                 response = MsgCodec.ClientCommand.Parser(new ClientCommandParser(), response, ref byteArray);
@@ -238,7 +238,7 @@ namespace FPReaderSystemTray
                                 txChars = txChars + write;
                                 binWriter.Write(rxBuffer, 0, write);
 
-                                WriteLog(2, String.Format("send a response " + response));
+                                WriteLog(2, "send a response " + response);
                             }
                             else
                             {
@@ -257,7 +257,7 @@ namespace FPReaderSystemTray
                                     txChars = txChars + write;
                                     binWriter.Write(rxBuffer, 0, write);
 
-                                    WriteLog(2, String.Format("send a unsolcited event OnComplete"));
+                                    WriteLog(2, "send a unsolcited event OnComplete");
 
                                     SysTray.iconState.Enqueue(SysTrayIcon.Scan);
                                 }
@@ -297,7 +297,7 @@ namespace FPReaderSystemTray
             server.Stop();
             
             // Report.
-            WriteLog(2, String.Format("TcpListener is stopped..."));
+            WriteLog(2, "TcpListener is stopped...");
         }
 
         private static void RunWorker()
