@@ -428,12 +428,8 @@ namespace FPReaderSystemTray
         {
             public int SetEvent(MsgEvent instance)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int SetInteger(MsgInteger instance, int value)
@@ -529,42 +525,26 @@ namespace FPReaderSystemTray
 
             public int SetIntegerArray(MsgIntegerArray instance, int[] value)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int SetString(MsgString instance, string str)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int SetStringArray(MsgStringArray instance, string[] str)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int SetByteArray(MsgByteArray instance, ref byte[] byteArray)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int GetInteger(MsgInteger instance, ref int value)
@@ -617,33 +597,22 @@ namespace FPReaderSystemTray
 
             public int GetIntegerArray(MsgIntegerArray instance, ref int[] value)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int GetString(MsgString instance, ref string str)
             {
-                int status = 0;
                 str = "";
 
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int GetStringArray(MsgStringArray instance, ref string[] str)
             {
-                int status = 0;
-
                 // Error, the event is not known.
-                status = 1;
-
-                return status;
+                return 1;
             }
 
             public int GetByteArray(MsgByteArray instance, ref byte[] byteArray)
